@@ -1,0 +1,216 @@
+namespace AutoUpdater.Tests
+{
+    using System;
+    using System.Data;
+    using System.IO;
+    using Xunit;
+
+    /// <summary>
+    /// The jobs of AutoUpdater, each run as a user runs it: mono AutoUpdater.exe in its own app folder,
+    /// against the stand-in web service, its windows used through xdotool.
+    /// </summary>
+    public class JobTests : IClassFixture<Service>
+    {
+        private const string UnableToConnect = "Unable to connect to the web service...";
+        private const string Closed = "http://localhost:1401/Main01030000/AutoUpdates0100.asmx";
+        private readonly Service service;
+
+        public JobTests(Service service)
+        {
+            this.service = service;
+        }
+
+        private static ListedFile Listed(string id, string content, string version = "1")
+        {
+            return new ListedFile { Id = id, Name = id + ".txt", Content = content, Version = version };
+        }
+
+        /// <summary>Installs version 1.0 of the module, publishes 2.0 and starts the app, which asks.</summary>
+        private App Asked(string module, ListedFile[] first, params ListedFile[] second)
+        {
+            App app = new App(module);
+            this.service.Publish(module, "1.0", first);
+            app.Run();
+            this.service.Publish(module, "2.0", second);
+            File.WriteAllText(app.PathOf("AutoUpdater2.exe"), "left over");
+            app.Start();
+            Screen.WaitFor("A new update is available.");
+            return app;
+        }
+
+        [Fact]
+        public void Job01_StartOpensTheWindowAndDeletesALeftoverAutoUpdater2()
+        {
+            using (App app = this.Asked("Job01", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            {
+                Screen.WaitFor("Auto Updater");
+                Assert.False(File.Exists(app.PathOf("AutoUpdater2.exe")));
+            }
+        }
+
+        [Fact]
+        public void Job02_FirstInstallDownloadsTheListWithItsDatesAndStartsTheProgram()
+        {
+            this.service.Publish("Job02", "1.0", Listed("a", "alpha"), new ListedFile { Id = "b", Name = "b.dat", Folder = string.Empty, Content = "beta" });
+            using (App app = new App("Job02"))
+            {
+                app.Run();
+                Assert.Equal("alpha", app.Read("bin/a.txt"));
+                Assert.Equal("beta", app.Read("b.dat"));
+                Assert.Equal(ListedFile.Modified, File.GetLastWriteTime(app.PathOf("bin/a.txt")));
+                Assert.Equal("1.0", app.InstalledVersion());
+                Assert.True(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job03_UpToDateDownloadsOnlyAMissingFile()
+        {
+            this.service.Publish("Job03", "1.0", Listed("a", "alpha"), Listed("b", "beta"));
+            using (App app = new App("Job03"))
+            {
+                app.Run();
+                File.Delete(app.PathOf("bin/a.txt"));
+                File.WriteAllText(app.PathOf("bin/b.txt"), "local");
+                app.Run();
+                Assert.Equal("alpha", app.Read("bin/a.txt"));
+                Assert.Equal("local", app.Read("bin/b.txt"));
+                Assert.True(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job04_NewVersionAsksWithDetailsSkipAndUpdate()
+        {
+            using (App app = this.Asked("Job04", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            {
+                Assert.Single(Screen.Find("View Details..."));
+                Assert.Single(Screen.Find("Skip"));
+                Assert.Single(Screen.Find("Update"));
+                Assert.Equal("alpha", app.Read("bin/a.txt"));
+            }
+        }
+
+        [Fact]
+        public void Job05_UpdateDownloadsWhatChangedAndRemovesDeletedFiles()
+        {
+            ListedFile[] first = { Listed("a", "alpha"), Listed("b", "beta"), Listed("d", "delta") };
+            ListedFile[] second = { Listed("a", "ALPHA", "2"), Listed("b", "BETA"), Listed("c", "gamma"), new ListedFile { Id = "d", Name = "d.txt", Status = "deleted" } };
+            using (App app = this.Asked("Job05", first, second))
+            {
+                Screen.Click("Update");
+                app.WaitForExit();
+                Assert.Equal("ALPHA", app.Read("bin/a.txt"));
+                Assert.Equal("beta", app.Read("bin/b.txt"));
+                Assert.Equal("gamma", app.Read("bin/c.txt"));
+                Assert.False(File.Exists(app.PathOf("bin/d.txt")));
+                DataSet installed = app.Installed();
+                Assert.Equal("2.0", installed.Tables["SE"].Rows[0]["VE"]);
+                Assert.Null(installed.Tables["FI"].Rows.Find("d"));
+                Assert.EndsWith("\tJob05\tOK", this.service.LastLog());
+                Assert.True(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job06_SkipLogsAndStartsTheProgramWithoutDownloading()
+        {
+            using (App app = this.Asked("Job06", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            {
+                Screen.Click("Skip");
+                app.WaitForExit();
+                Assert.Equal("alpha", app.Read("bin/a.txt"));
+                Assert.Equal("1.0", app.InstalledVersion());
+                Assert.EndsWith("\tJob06\tSkipped", this.service.LastLog());
+                Assert.True(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job07_ViewDetailsOpensTheBrowserAtTheServicePage()
+        {
+            using (App app = this.Asked("Job07", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            {
+                Screen.Click("View Details...");
+                for (int i = 0; i < 100 && !File.Exists(app.PathOf("browser.log")); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Equal("http://localhost:1400/Main01030000/AutoUpdates0100.aspx?Lang=en-US&Code=Job07", app.Read("browser.log").Trim());
+            }
+        }
+
+        [Fact]
+        public void Job08_QuietModeUpdatesWithoutAskingAndClosesWhenUnreachable()
+        {
+            this.service.Publish("Job08", "1.0", Listed("a", "alpha"));
+            using (App app = new App("Job08", "quiet"))
+            {
+                app.Run();
+                this.service.Publish("Job08", "2.0", Listed("a", "ALPHA", "2"));
+                app.Run();
+                Assert.Equal("ALPHA", app.Read("bin/a.txt"));
+                Assert.Equal("2.0", app.InstalledVersion());
+                Assert.True(app.Started());
+            }
+            using (App app = new App("Job08", "quiet", url: Closed))
+            {
+                app.Run();
+                Assert.False(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job09_UnreachableServiceAsksAbortRetryIgnore()
+        {
+            using (App app = new App("Job09", url: Closed))
+            {
+                app.Start();
+                Screen.Answer(UnableToConnect, "shift+Tab space");
+                app.WaitForExit();
+                Assert.False(app.Started());
+                app.Start();
+                Screen.Answer(UnableToConnect, "space");
+                Screen.Answer(UnableToConnect, "Tab space");
+                app.WaitForExit();
+                Assert.True(app.Started());
+            }
+        }
+
+        [Fact]
+        public void Job10_DownloadErrorKeepsTheOldVersionAndLogsTheError()
+        {
+            ListedFile[] second = { Listed("a", "ALPHA", "2"), new ListedFile { Id = "e", Name = "e.txt", Size = 1 } };
+            using (App app = this.Asked("Job10", new[] { Listed("a", "alpha") }, second))
+            {
+                Screen.Click("Update");
+                Screen.Answer("Download Error", "shift+Tab space");
+                app.WaitForExit();
+                Assert.Equal("1.0", app.InstalledVersion());
+                Assert.Contains("\tJob10\tError: Unable to download: e.txt", this.service.LastLog());
+            }
+            this.service.Publish("Job10", "1.0", Listed("a", "alpha"));
+            using (App app = new App("Job10", "quiet"))
+            {
+                app.Run();
+                this.service.Publish("Job10", "2.0", second);
+                app.Run();
+                Assert.Equal("1.0", app.InstalledVersion());
+                Assert.Contains("\tJob10\tError: Unable to download: e.txt", this.service.LastLog());
+            }
+        }
+
+        [Fact]
+        public void Job11_SizeCheckWarnsOfAnIncompleteFile()
+        {
+            this.service.Publish("Job11", "1.0", new ListedFile { Id = "a", Name = "a.txt", Content = "alpha", Size = 99 });
+            using (App app = new App("Job11"))
+            {
+                app.Start();
+                Screen.Answer("Incomplete Source File Error", "space");
+                app.WaitForExit();
+                Assert.True(app.Started());
+            }
+        }
+    }
+}
