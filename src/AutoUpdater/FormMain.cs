@@ -357,7 +357,7 @@ namespace AutoUpdater
                         this.updater.Visible = false;
                         this.panelProgress.Visible = false;
                         this.panelError.Visible = true;
-                        this.labelError.Text = string.Format(this.resources.GetString("ErrFileNotFound"), _app);
+                        this.labelError.Text = string.Format(this.resources.GetString("ErrFileNotfound"), _app);
                     }
                 }
                 else

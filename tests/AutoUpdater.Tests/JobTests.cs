@@ -212,5 +212,53 @@ namespace AutoUpdater.Tests
                 Assert.True(app.Started());
             }
         }
+
+        [Fact]
+        public void Job12_SelfUpdateReplacesTheUpdaterOnceAndGoesOn()
+        {
+            string served = Path.Combine(this.service.Dir, "xDB", "Files", "AutoUpdater.exe");
+            DateTime newer = DateTime.Today.AddDays(-1);
+            this.service.Publish("Job12", "1.0", Listed("a", "alpha"));
+            using (App app = new App("Job12"))
+            {
+                try
+                {
+                    File.Copy(app.PathOf("AutoUpdater.exe"), served);
+                    File.SetLastWriteTime(served, newer);
+                    File.SetLastWriteTime(app.PathOf("AutoUpdater.exe"), newer.AddDays(-1));
+                    app.Start();
+                    Assert.True(app.Started(30));
+                    Assert.False(File.Exists(app.PathOf("AutoUpdater2.exe")));
+                    Assert.Equal(newer, File.GetLastWriteTime(app.PathOf("AutoUpdater.exe")));
+                    Assert.Equal("alpha", app.Read("bin/a.txt"));
+                }
+                finally
+                {
+                    File.Delete(served);
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Shell.Run("pkill", "-f \"AutoUpdater2?\\.exe\"", false);
+                        System.Threading.Thread.Sleep(1000);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void Job13_MissingStartupShowsTheErrorPanelWhoseButtonCloses()
+        {
+            this.service.Publish("Job13", "1.0", Listed("a", "alpha"));
+            using (App app = new App("Job13", startup: "missing.exe"))
+            {
+                app.Start();
+                Screen.WaitFor("File not found: " + app.PathOf("missing.exe"));
+                Screen.Answer("Auto Updater", "space");
+                app.WaitForExit();
+            }
+            using (App app = new App("Job13", startup: string.Empty))
+            {
+                app.Run();
+            }
+        }
     }
 }

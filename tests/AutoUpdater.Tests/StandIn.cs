@@ -158,10 +158,10 @@ namespace AutoUpdater.Tests
             this.WaitForExit();
         }
 
-        /// <summary>Whether the last start started the Startup program; waits a few seconds for it.</summary>
-        public bool Started()
+        /// <summary>Whether the last start started the Startup program; waits some seconds for it.</summary>
+        public bool Started(int seconds = 5)
         {
-            for (int i = 0; i < 50 && !File.Exists(this.PathOf("started.log")); i++)
+            for (int i = 0; i < seconds * 10 && !File.Exists(this.PathOf("started.log")); i++)
             {
                 Thread.Sleep(100);
             }
@@ -204,7 +204,7 @@ namespace AutoUpdater.Tests
 
         public static string WaitFor(string name)
         {
-            for (int i = 0; i < 600; i++)
+            for (int i = 0; i < 300; i++)
             {
                 string[] found = Find(name);
                 if (found.Length > 0)
@@ -221,7 +221,7 @@ namespace AutoUpdater.Tests
             Shell.Run("xdotool", "mousemove --window " + WaitFor(name) + " 5 5 click 1");
         }
 
-        /// <summary>Answers a message box by keys (it opens with its second button focused).</summary>
+        /// <summary>Answers a window by keys, as to its focused button (a message box focuses its second).</summary>
         public static void Answer(string title, string keys)
         {
             string window = WaitFor(title);

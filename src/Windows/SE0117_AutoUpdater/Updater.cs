@@ -172,7 +172,7 @@ namespace AutoUpdater
         {
             bool flag = true;
             DateTime time = this.webData.CheckForNewFile(this.sessionId, "AutoUpdater.exe");
-            FileInfo info = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
+            FileInfo info = new FileInfo(Application.ExecutablePath);
             DateTime lastWriteTime = info.LastWriteTime;
             if (time > lastWriteTime)
             {
