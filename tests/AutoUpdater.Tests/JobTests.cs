@@ -132,10 +132,7 @@ namespace AutoUpdater.Tests
             using (App app = this.Asked("Job07", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
             {
                 Screen.Click("View Details...");
-                for (int i = 0; i < 100 && !File.Exists(app.PathOf("browser.log")); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
+                Assert.True(app.Has("browser.log", 10));
                 Assert.Equal("http://localhost:1400/Main01030000/AutoUpdates0100.aspx?Lang=en-US&Code=Job07", app.Read("browser.log").Trim());
             }
         }

@@ -158,14 +158,20 @@ namespace AutoUpdater.Tests
             this.WaitForExit();
         }
 
-        /// <summary>Whether the last start started the Startup program; waits some seconds for it.</summary>
-        public bool Started(int seconds = 5)
+        /// <summary>Whether the file is there, or comes within some seconds.</summary>
+        public bool Has(string relative, int seconds)
         {
-            for (int i = 0; i < seconds * 10 && !File.Exists(this.PathOf("started.log")); i++)
+            for (int i = 0; i < seconds * 10 && !File.Exists(this.PathOf(relative)); i++)
             {
                 Thread.Sleep(100);
             }
-            return File.Exists(this.PathOf("started.log"));
+            return File.Exists(this.PathOf(relative));
+        }
+
+        /// <summary>Whether the last start started the Startup program; waits some seconds for it.</summary>
+        public bool Started(int seconds = 5)
+        {
+            return this.Has("started.log", seconds);
         }
 
         public DataSet Installed()
