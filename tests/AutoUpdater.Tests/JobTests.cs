@@ -198,15 +198,18 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job11_SizeCheckWarnsOfAnIncompleteFile()
+        public void Job11_SizeCheckWarnsOfAnIncompleteFileAndFetchesItOnceItIsWhole()
         {
-            this.service.Publish("Job11", "1.0", new ListedFile { Id = "a", Name = "a.txt", Content = "alpha", Size = 99 });
+            this.service.Publish("Job11", "1.0", new ListedFile { Id = "a", Name = "a.txt", Content = "alph", Size = 5 });
             using (App app = new App("Job11"))
             {
                 app.Start();
                 Screen.Answer("Incomplete Source File Error", "space");
                 app.WaitForExit();
                 Assert.True(app.Started());
+                this.service.Publish("Job11", "1.0", Listed("a", "alpha"));
+                app.Run();
+                Assert.Equal("alpha", app.Read("bin/a.txt"));
             }
         }
 

@@ -295,7 +295,7 @@ namespace AutoUpdater.IC.iBus0200
             }
             public long ToLong()
             {
-                return pinValue.ToString().Length == 0 ? 0 : (long)pinValue;
+                return pinValue.ToString().Length == 0 ? 0 : Convert.ToInt64(pinValue);
             }
             public bool ToBool()
             {

@@ -584,6 +584,7 @@ namespace AutoUpdater
             {
                 string str = Path.Combine(this.currRow["PA"].ToString(), this.currRow["NA"].ToString());
                 MessageBox.Show(string.Format(this.saPromptFileSrcErr[this.lang], Environment.NewLine, str), "Incomplete Source File Error");
+                File.Delete(this.file);
             }
             return false;
         }
