@@ -170,12 +170,12 @@ namespace AutoUpdater
         {
             string val = this.iBus1.Pins[pin].ToString();
             Trace.WriteLineIf(this.traceSwitch.TraceInfo, val, "AutoUpdater");
-            string str2 = val.ToLower();
+            string action = val.ToLower();
             if (val != null)
             {
-                if (!(str2 == "continue"))
+                if (!(action == "continue"))
                 {
-                    if (str2 != "autoupdater2")
+                    if (action != "autoupdater2")
                     {
                         return;
                     }

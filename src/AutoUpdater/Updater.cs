@@ -18,7 +18,7 @@ namespace AutoUpdater
     {
         private Button buttonSkip;
         private Button buttonUpdate;
-        private DataSet locale;
+        private DataSet local;
         private IContainer components = null;
         private bool continueDownloading = true;
         protected TraceSwitch traceSwitch;
@@ -38,7 +38,7 @@ namespace AutoUpdater
         protected int lang = 1;
         private DataSet remote;
         private ComponentResourceManager resources;
-        private bool hasLocale = false;
+        private bool hasLocal = false;
         private bool hasUpdates = false;
         private string hostLang = string.Empty;
         private iBus iBus1;
@@ -72,15 +72,15 @@ namespace AutoUpdater
             this.buttonUpdate.Text = this.resources.GetString("Update");
             this.webData = new WebData.Data();
             this.webURL = this.webData.Url.Replace("AutoUpdates0100.asmx", "xDB/Files");
-            this.locale = new DataSet("TP");
+            this.local = new DataSet("TP");
             this.remote = new DataSet("TP");
             if (File.Exists(this.fileSchema))
             {
-                this.locale.ReadXmlSchema(this.fileSchema);
+                this.local.ReadXmlSchema(this.fileSchema);
                 if (File.Exists(this.filePack))
                 {
-                    this.locale.ReadXml(this.filePack);
-                    this.hasLocale = true;
+                    this.local.ReadXml(this.filePack);
+                    this.hasLocal = true;
                 }
             }
         }
@@ -115,7 +115,7 @@ namespace AutoUpdater
 
         public void CheckForUpdate(string module)
         {
-            bool flag = true;
+            bool retry = true;
             this.project = module;
             this.labelStatus.Text = this.resources.GetString("VerifyReq");
             this.progress.Enabled = true;
@@ -127,16 +127,16 @@ namespace AutoUpdater
                 {
                     if (this.CheckForAppUpdate())
                     {
-                        this.CheckForUpdate2(module);
+                        this.CheckForModuleUpdate(module);
                     }
-                    flag = false;
+                    retry = false;
                     continue;
                 }
                 catch (Exception exception)
                 {
                     if (this.doQuietly)
                     {
-                        flag = false;
+                        retry = false;
                         this.startProgram = false;
                         this.iBus1.Pins["System.IsClosing"].Value = true;
                         Trace.WriteLineIf(this.traceSwitch.TraceInfo, "CheckForUpdate.Error.DoQuietly.Continue", "Updater");
@@ -146,18 +146,18 @@ namespace AutoUpdater
                     switch (MessageBox.Show(exception.Message, this.resources.GetString("UnableToConnect"), MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2))
                     {
                         case DialogResult.Abort:
-                            flag = false;
+                            retry = false;
                             this.startProgram = false;
                             Trace.WriteLineIf(this.traceSwitch.TraceInfo, "CheckForUpdate.Abort.Continue", "Updater");
                             this.iBus1.Pins["Host.Action"].Value = "Continue";
                             break;
 
                         case DialogResult.Retry:
-                            flag = true;
+                            retry = true;
                             break;
 
                         case DialogResult.Ignore:
-                            flag = false;
+                            retry = false;
                             Trace.WriteLineIf(this.traceSwitch.TraceInfo, "CheckForUpdate.Ignore.Continue", "Updater");
                             this.iBus1.Pins["Host.Action"].Value = "Continue";
                             break;
@@ -165,12 +165,12 @@ namespace AutoUpdater
                     continue;
                 }
             }
-            while ((flag || this.doQuietly) && !this.iBus1.Pins["System.IsClosing"].ToBool());
+            while ((retry || this.doQuietly) && !this.iBus1.Pins["System.IsClosing"].ToBool());
         }
 
         private bool CheckForAppUpdate()
         {
-            bool flag = true;
+            bool isCurrent = true;
             DateTime time = this.webData.CheckForNewFile(this.sessionId, "AutoUpdater.exe");
             FileInfo info = new FileInfo(Application.ExecutablePath);
             DateTime lastWriteTime = info.LastWriteTime;
@@ -184,20 +184,20 @@ namespace AutoUpdater
                 info.LastWriteTime = time;
                 this.startProgram = true;
                 this.iBus1.Pins["Host.Action"].Value = "AutoUpdater2";
-                flag = false;
+                isCurrent = false;
             }
-            return flag;
+            return isCurrent;
         }
 
-        private void CheckForUpdate2(string module)
+        private void CheckForModuleUpdate(string module)
         {
             string str;
             this.currModule = module;
             this.remote = this.webData.LoadFileData(this.sessionId, module);
             this.webModule = string.Format("{0}/{1}/", this.webURL, module);
-            if (this.hasLocale)
+            if (this.hasLocal)
             {
-                str = this.locale.Tables["SE"].Rows[0]["VE"].ToString();
+                str = this.local.Tables["SE"].Rows[0]["VE"].ToString();
                 if (str == this.remote.Tables["SE"].Rows[0]["VE"].ToString())
                 {
                     if (this.NeedsUpdating())
@@ -206,7 +206,7 @@ namespace AutoUpdater
                     }
                     if (!this.hasDownloads)
                     {
-                        Trace.WriteLineIf(this.traceSwitch.TraceInfo, "CheckForUpdate2.NotHasDownloads.Continue", "Updater");
+                        Trace.WriteLineIf(this.traceSwitch.TraceInfo, "CheckForModuleUpdate.NotHasDownloads.Continue", "Updater");
                         this.iBus1.Pins["Host.Action"].Value = "Continue";
                     }
                 }
@@ -230,7 +230,7 @@ namespace AutoUpdater
                 this.CreateFolder(this.pathData);
                 this.remote.WriteXmlSchema(this.fileSchema);
                 this.remote.WriteXml(this.filePack);
-                this.locale.ReadXmlSchema(this.fileSchema);
+                this.local.ReadXmlSchema(this.fileSchema);
                 this.GetUpdates();
                 if (!this.hasDownloads)
                 {
@@ -250,9 +250,9 @@ namespace AutoUpdater
 
         private void DeleteLocal(string fid)
         {
-            if (this.hasLocale)
+            if (this.hasLocal)
             {
-                DataRow row = this.locale.Tables["FI"].Rows.Find(fid);
+                DataRow row = this.local.Tables["FI"].Rows.Find(fid);
                 if (row != null)
                 {
                     row.Delete();
@@ -272,7 +272,7 @@ namespace AutoUpdater
 
         private void DownloadFile(bool isNew, DataRow r)
         {
-            bool flag = true;
+            bool retry = true;
             this.hasDownloads = true;
             string f = string.Format("{0}.cab", this.currRow["FID"].ToString());
             Uri requestUri = new Uri(string.Format("{0}{1}", this.webClient.BaseAddress, f));
@@ -287,20 +287,20 @@ namespace AutoUpdater
                 {
                     try
                     {
-                        flag = this.TryDownloadFile(f);
-                        if (this.hasLocale)
+                        retry = this.TryDownloadFile(f);
+                        if (this.hasLocal)
                         {
                             if (!isNew)
                             {
                                 Trace.WriteLine(string.Format("IsUpdate: {0}", this.file));
                             }
-                            for (int i = 0; i < this.locale.Tables["FI"].Columns.Count; i++)
+                            for (int i = 0; i < this.local.Tables["FI"].Columns.Count; i++)
                             {
                                 r[i] = this.currRow[i];
                             }
                             if (isNew)
                             {
-                                this.locale.Tables["FI"].Rows.Add(r);
+                                this.local.Tables["FI"].Rows.Add(r);
                                 Trace.WriteLine(string.Format("IsNew: {0}", this.file));
                             }
                         }
@@ -324,7 +324,7 @@ namespace AutoUpdater
                         this.lastError = builder.ToString();
                         if (this.doQuietly)
                         {
-                            flag = false;
+                            retry = false;
                             this.continueDownloading = false;
                             this.aborted = true;
                         }
@@ -333,17 +333,17 @@ namespace AutoUpdater
                             switch (MessageBox.Show(builder.ToString(), "Download Error", MessageBoxButtons.AbortRetryIgnore, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2))
                             {
                                 case DialogResult.Abort:
-                                    flag = false;
+                                    retry = false;
                                     this.continueDownloading = false;
                                     this.aborted = true;
                                     break;
 
                                 case DialogResult.Retry:
-                                    flag = true;
+                                    retry = true;
                                     break;
 
                                 case DialogResult.Ignore:
-                                    flag = false;
+                                    retry = false;
                                     this.ignored = true;
                                     break;
                             }
@@ -351,7 +351,7 @@ namespace AutoUpdater
                         continue;
                     }
                 }
-                while (flag);
+                while (retry);
                 this.GetNextUpdate();
             }
         }
@@ -365,14 +365,14 @@ namespace AutoUpdater
             }
             else
             {
-                if (this.hasLocale)
+                if (this.hasLocal)
                 {
                     if (this.continueDownloading && !this.ignored)
                     {
-                        this.locale.Tables["SE"].Rows[0]["VE"] = this.remote.Tables["SE"].Rows[0]["VE"].ToString();
+                        this.local.Tables["SE"].Rows[0]["VE"] = this.remote.Tables["SE"].Rows[0]["VE"].ToString();
                     }
-                    this.locale.AcceptChanges();
-                    this.locale.WriteXml(this.filePack);
+                    this.local.AcceptChanges();
+                    this.local.WriteXml(this.filePack);
                 }
                 this.LogUpdate("OK");
                 Trace.WriteLineIf(this.traceSwitch.TraceInfo, "GetNextUpdate.Continue", "Updater");
@@ -487,9 +487,9 @@ namespace AutoUpdater
             try
             {
                 string uri = this.iBus1.Pins["Details"].ToString();
-                ProcessStartInfo info1 = new ProcessStartInfo(service, uri);
-                info1.UseShellExecute = true;
-                Process.Start(info1);
+                ProcessStartInfo startInfo = new ProcessStartInfo(service, uri);
+                startInfo.UseShellExecute = true;
+                Process.Start(startInfo);
             }
             catch (Exception exception)
             {
@@ -505,8 +505,8 @@ namespace AutoUpdater
                 {
                     status = string.Format("Error: {0}", this.lastError);
                 }
-                string[] strArray = new string[] { this.iBus1.Pins["System.Name"].ToString(), this.currModule, status };
-                this.webData.LogUpdate(this.sessionId, strArray);
+                string[] data = new string[] { this.iBus1.Pins["System.Name"].ToString(), this.currModule, status };
+                this.webData.LogUpdate(this.sessionId, data);
             }
             catch (Exception exception)
             {
@@ -516,9 +516,9 @@ namespace AutoUpdater
 
         private bool NeedsUpdating()
         {
-            for (int i = 0; i < this.locale.Tables["FI"].Rows.Count; i++)
+            for (int i = 0; i < this.local.Tables["FI"].Rows.Count; i++)
             {
-                DataRow row = this.locale.Tables["FI"].Rows[i];
+                DataRow row = this.local.Tables["FI"].Rows[i];
                 string path = Path.Combine(Path.Combine(this.pathApp, row["PA"].ToString()), row["NA"].ToString());
                 if (!File.Exists(path))
                 {
@@ -572,18 +572,18 @@ namespace AutoUpdater
 
         private bool TryDownloadFile(string f)
         {
-            long num = Convert.ToInt32(this.currRow["FS"]);
+            long size = Convert.ToInt32(this.currRow["FS"]);
             this.webClient.DownloadFile(f, this.file);
-            this.readBytes += num;
+            this.readBytes += size;
             this.progress.Value = Convert.ToInt32((long) ((100L * this.readBytes) / this.totalBytes));
             Application.DoEvents();
             FileInfo info = new FileInfo(this.file);
             info.CreationTime = Convert.ToDateTime(this.currRow["CD"]);
             info.LastWriteTime = Convert.ToDateTime(this.currRow["MD"]);
-            if (!num.Equals(info.Length))
+            if (!size.Equals(info.Length))
             {
-                string str = Path.Combine(this.currRow["PA"].ToString(), this.currRow["NA"].ToString());
-                MessageBox.Show(string.Format(this.saPromptFileSrcErr[this.lang], Environment.NewLine, str), "Incomplete Source File Error");
+                string relativeFile = Path.Combine(this.currRow["PA"].ToString(), this.currRow["NA"].ToString());
+                MessageBox.Show(string.Format(this.saPromptFileSrcErr[this.lang], Environment.NewLine, relativeFile), "Incomplete Source File Error");
                 File.Delete(this.file);
             }
             return false;
@@ -593,12 +593,12 @@ namespace AutoUpdater
         {
             DataRow row = null;
             bool isNew = false;
-            if (this.hasLocale)
+            if (this.hasLocal)
             {
-                row = this.locale.Tables["FI"].Rows.Find(this.currRow["FID"].ToString());
+                row = this.local.Tables["FI"].Rows.Find(this.currRow["FID"].ToString());
                 if (row == null)
                 {
-                    row = this.locale.Tables["FI"].NewRow();
+                    row = this.local.Tables["FI"].NewRow();
                     isNew = true;
                 }
                 if (isNew || (row["VE"].ToString() != this.currRow["VE"].ToString()) || !File.Exists(this.file))
@@ -613,7 +613,7 @@ namespace AutoUpdater
             }
             else
             {
-                row = this.locale.Tables["FI"].NewRow();
+                row = this.local.Tables["FI"].NewRow();
                 this.DownloadFile(isNew, row);
             }
         }
