@@ -54,7 +54,7 @@ namespace AutoUpdater
         {
             this.traceSwitch = new TraceSwitch("App", "AutoUpdater");
             this.hostLang = Thread.CurrentThread.CurrentUICulture.Name;
-            if (this.hostLang == "zh-TW")
+            if (this.hostLang == Res.TW)
             {
                 this.resources = new ComponentResourceManager(typeof(ResourcesZhTW));
             }

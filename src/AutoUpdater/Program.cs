@@ -139,7 +139,7 @@ namespace AutoUpdater
             try
             {
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(file);
-                System.Diagnostics.Process proc = System.Diagnostics.Process.Start(startInfo);
+                System.Diagnostics.Process.Start(startInfo);
             }
             catch (Exception ex)
             {

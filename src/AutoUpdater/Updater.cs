@@ -54,7 +54,7 @@ namespace AutoUpdater
         {
             this.traceSwitch = new TraceSwitch("App", "Updater");
             this.hostLang = Thread.CurrentThread.CurrentUICulture.Name;
-            if (this.hostLang == "zh-TW")
+            if (this.hostLang == Res.TW)
             {
                 this.resources = new ComponentResourceManager(typeof(ResourcesZhTW));
             }
@@ -173,8 +173,7 @@ namespace AutoUpdater
             bool isCurrent = true;
             DateTime time = this.webData.CheckForNewFile(this.sessionId, "AutoUpdater.exe");
             FileInfo info = new FileInfo(Application.ExecutablePath);
-            DateTime lastWriteTime = info.LastWriteTime;
-            if (time > lastWriteTime)
+            if (time > info.LastWriteTime)
             {
                 this.webModule = string.Format("{0}/{1}", this.webURL, string.Empty);
                 this.InitWebClient();
@@ -191,14 +190,12 @@ namespace AutoUpdater
 
         private void CheckForModuleUpdate(string module)
         {
-            string str;
             this.currModule = module;
             this.remote = this.webData.LoadFileData(this.sessionId, module);
             this.webModule = string.Format("{0}/{1}/", this.webURL, module);
             if (this.hasLocal)
             {
-                str = this.local.Tables["SE"].Rows[0]["VE"].ToString();
-                if (str == this.remote.Tables["SE"].Rows[0]["VE"].ToString())
+                if (this.local.Tables["SE"].Rows[0]["VE"].ToString() == this.remote.Tables["SE"].Rows[0]["VE"].ToString())
                 {
                     if (this.NeedsUpdating())
                     {
@@ -390,8 +387,7 @@ namespace AutoUpdater
             this.totalBytes = this.FilesSize();
             this.totalFiles = this.remote.Tables["FI"].Rows.Count;
             this.webClient = new WebClient();
-            RequestCachePolicy policy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-            this.webClient.CachePolicy = policy;
+            this.webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
             this.webClient.BaseAddress = this.webModule;
             if (this.isAsync)
             {
@@ -409,8 +405,7 @@ namespace AutoUpdater
         public void InitWebClient()
         {
             this.webClient = new WebClient();
-            RequestCachePolicy policy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-            this.webClient.CachePolicy = policy;
+            this.webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
             this.webClient.BaseAddress = this.webModule;
         }
 
@@ -427,21 +422,21 @@ namespace AutoUpdater
             this.labelStatus.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.labelStatus.Location = new Point(13, 13);
             this.labelStatus.Name = "labelStatus";
-            this.labelStatus.Size = new Size(260, 0x57);
+            this.labelStatus.Size = new Size(260, 87);
             this.labelStatus.TabIndex = 3;
             this.labelStatus.Text = "Signing in...";
             this.progress.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left) | AnchorStyles.Right;
             this.progress.Enabled = false;
-            this.progress.Location = new Point(11, 0x73);
+            this.progress.Location = new Point(11, 115);
             this.progress.Name = "progress";
-            this.progress.Size = new Size(0x106, 0x17);
+            this.progress.Size = new Size(262, 23);
             this.progress.Style = ProgressBarStyle.Marquee;
             this.progress.TabIndex = 2;
             this.linkDetails.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             this.linkDetails.AutoSize = true;
-            this.linkDetails.Location = new Point(8, 0x95);
+            this.linkDetails.Location = new Point(8, 149);
             this.linkDetails.Name = "linkDetails";
-            this.linkDetails.Size = new Size(0x4a, 13);
+            this.linkDetails.Size = new Size(74, 13);
             this.linkDetails.TabIndex = 4;
             this.linkDetails.TabStop = true;
             this.linkDetails.Text = "View Details...";
@@ -449,9 +444,9 @@ namespace AutoUpdater
             this.linkDetails.Visible = false;
             this.linkDetails.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkDetails_LinkClicked);
             this.buttonUpdate.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.buttonUpdate.Location = new Point(0xd3, 0x90);
+            this.buttonUpdate.Location = new Point(211, 144);
             this.buttonUpdate.Name = "buttonUpdate";
-            this.buttonUpdate.Size = new Size(0x3e, 0x17);
+            this.buttonUpdate.Size = new Size(62, 23);
             this.buttonUpdate.TabIndex = 5;
             this.buttonUpdate.Text = "Update";
             this.toolTip1.SetToolTip(this.buttonUpdate, "Update the program then run it.");
@@ -459,9 +454,9 @@ namespace AutoUpdater
             this.buttonUpdate.Visible = false;
             this.buttonUpdate.Click += new EventHandler(this.buttonUpdate_Click);
             this.buttonSkip.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            this.buttonSkip.Location = new Point(0x8a, 0x90);
+            this.buttonSkip.Location = new Point(138, 144);
             this.buttonSkip.Name = "buttonSkip";
-            this.buttonSkip.Size = new Size(0x3e, 0x17);
+            this.buttonSkip.Size = new Size(62, 23);
             this.buttonSkip.TabIndex = 6;
             this.buttonSkip.Text = "Skip";
             this.toolTip1.SetToolTip(this.buttonSkip, "Skip the update and continue to run the program.");
@@ -476,7 +471,7 @@ namespace AutoUpdater
             base.Controls.Add(this.labelStatus);
             base.Controls.Add(this.progress);
             base.Name = "Updater";
-            base.Size = new Size(0x11c, 0xae);
+            base.Size = new Size(284, 174);
             base.ResumeLayout(false);
             base.PerformLayout();
         }
@@ -501,7 +496,7 @@ namespace AutoUpdater
         {
             try
             {
-                if (!((!this.ignored && !this.aborted) || (this.lastError.Length <= 0)))
+                if ((this.ignored || this.aborted) && (this.lastError.Length > 0))
                 {
                     status = string.Format("Error: {0}", this.lastError);
                 }
@@ -575,7 +570,7 @@ namespace AutoUpdater
             long size = Convert.ToInt32(this.currRow["FS"]);
             this.webClient.DownloadFile(f, this.file);
             this.readBytes += size;
-            this.progress.Value = Convert.ToInt32((long) ((100L * this.readBytes) / this.totalBytes));
+            this.progress.Value = Convert.ToInt32((100L * this.readBytes) / this.totalBytes);
             Application.DoEvents();
             FileInfo info = new FileInfo(this.file);
             info.CreationTime = Convert.ToDateTime(this.currRow["CD"]);
@@ -630,11 +625,11 @@ namespace AutoUpdater
 
         private void webClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            this.progress.Value = Convert.ToInt32((long) ((100L * (this.readBytes + e.BytesReceived)) / this.totalBytes));
+            this.progress.Value = Convert.ToInt32((100L * (this.readBytes + e.BytesReceived)) / this.totalBytes);
             Application.DoEvents();
         }
 
-        private string @file = string.Empty;
+        private string file = string.Empty;
         private string filename = string.Empty;
         private long readBytes = 0L;
         private long totalBytes = 0L;
