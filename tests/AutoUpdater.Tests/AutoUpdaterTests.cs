@@ -6,16 +6,16 @@ namespace AutoUpdater.Tests
     using Xunit;
 
     /// <summary>
-    /// The jobs of AutoUpdater, each run as a user runs it: mono AutoUpdater.exe in its own app folder,
+    /// What AutoUpdater does, each run as a user runs it: mono AutoUpdater.exe in its own app folder,
     /// against the stand-in web service, its windows used through xdotool.
     /// </summary>
-    public class JobTests : IClassFixture<Service>
+    public class AutoUpdaterTests : IClassFixture<Service>
     {
         private const string UnableToConnect = "Unable to connect to the web service...";
         private const string Closed = "http://localhost:1401/Main01030000/AutoUpdates0100.asmx";
         private readonly Service service;
 
-        public JobTests(Service service)
+        public AutoUpdaterTests(Service service)
         {
             this.service = service;
         }
@@ -39,9 +39,9 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job01_StartOpensTheWindowAndDeletesALeftoverAutoUpdater2()
+        public void StartOpensTheWindowAndDeletesALeftoverAutoUpdater2()
         {
-            using (App app = this.Asked("Job01", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            using (App app = this.Asked("Leftover", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
             {
                 Screen.WaitFor("Auto Updater");
                 Assert.False(File.Exists(app.PathOf("AutoUpdater2.exe")));
@@ -49,10 +49,10 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job02_FirstInstallDownloadsTheListWithItsDatesAndStartsTheProgram()
+        public void FirstInstallDownloadsTheListWithItsDatesAndStartsTheProgram()
         {
-            this.service.Publish("Job02", "1.0", Listed("a", "alpha"), new ListedFile { Id = "b", Name = "b.dat", Folder = string.Empty, Content = "beta" });
-            using (App app = new App("Job02"))
+            this.service.Publish("FirstInstall", "1.0", Listed("a", "alpha"), new ListedFile { Id = "b", Name = "b.dat", Folder = string.Empty, Content = "beta" });
+            using (App app = new App("FirstInstall"))
             {
                 app.Run();
                 Assert.Equal("alpha", app.Read("bin/a.txt"));
@@ -64,10 +64,10 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job03_UpToDateDownloadsOnlyAMissingFile()
+        public void UpToDateDownloadsOnlyAMissingFile()
         {
-            this.service.Publish("Job03", "1.0", Listed("a", "alpha"), Listed("b", "beta"));
-            using (App app = new App("Job03"))
+            this.service.Publish("UpToDate", "1.0", Listed("a", "alpha"), Listed("b", "beta"));
+            using (App app = new App("UpToDate"))
             {
                 app.Run();
                 File.Delete(app.PathOf("bin/a.txt"));
@@ -80,9 +80,9 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job04_NewVersionAsksWithDetailsSkipAndUpdate()
+        public void NewVersionAsksWithDetailsSkipAndUpdate()
         {
-            using (App app = this.Asked("Job04", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            using (App app = this.Asked("Asking", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
             {
                 Assert.Single(Screen.Find("View Details..."));
                 Assert.Single(Screen.Find("Skip"));
@@ -92,11 +92,11 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job05_UpdateDownloadsWhatChangedAndRemovesDeletedFiles()
+        public void UpdateDownloadsWhatChangedAndRemovesDeletedFiles()
         {
             ListedFile[] first = { Listed("a", "alpha"), Listed("b", "beta"), Listed("d", "delta") };
             ListedFile[] second = { Listed("a", "ALPHA", "2"), Listed("b", "BETA"), Listed("c", "gamma"), new ListedFile { Id = "d", Name = "d.txt", Status = "deleted" } };
-            using (App app = this.Asked("Job05", first, second))
+            using (App app = this.Asked("Changed", first, second))
             {
                 Screen.Click("Update");
                 app.WaitForExit();
@@ -107,50 +107,50 @@ namespace AutoUpdater.Tests
                 DataSet installed = app.Installed();
                 Assert.Equal("2.0", installed.Tables["SE"].Rows[0]["VE"]);
                 Assert.Null(installed.Tables["FI"].Rows.Find("d"));
-                Assert.EndsWith("\tJob05\tOK", this.service.LastLog());
+                Assert.EndsWith("\tChanged\tOK", this.service.LastLog());
                 Assert.True(app.Started());
             }
         }
 
         [Fact]
-        public void Job06_SkipLogsAndStartsTheProgramWithoutDownloading()
+        public void SkipLogsAndStartsTheProgramWithoutDownloading()
         {
-            using (App app = this.Asked("Job06", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            using (App app = this.Asked("Skipping", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
             {
                 Screen.Click("Skip");
                 app.WaitForExit();
                 Assert.Equal("alpha", app.Read("bin/a.txt"));
                 Assert.Equal("1.0", app.InstalledVersion());
-                Assert.EndsWith("\tJob06\tSkipped", this.service.LastLog());
+                Assert.EndsWith("\tSkipping\tSkipped", this.service.LastLog());
                 Assert.True(app.Started());
             }
         }
 
         [Fact]
-        public void Job07_ViewDetailsOpensTheBrowserAtTheServicePage()
+        public void ViewDetailsOpensTheBrowserAtTheServicePage()
         {
-            using (App app = this.Asked("Job07", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
+            using (App app = this.Asked("Details", new[] { Listed("a", "alpha") }, Listed("a", "ALPHA", "2")))
             {
                 Screen.Click("View Details...");
                 Assert.True(app.Has("browser.log", 10));
-                Assert.Equal("http://localhost:1400/Main01030000/AutoUpdates0100.aspx?Lang=en-US&Code=Job07", app.Read("browser.log").Trim());
+                Assert.Equal("http://localhost:1400/Main01030000/AutoUpdates0100.aspx?Lang=en-US&Code=Details", app.Read("browser.log").Trim());
             }
         }
 
         [Fact]
-        public void Job08_QuietModeUpdatesWithoutAskingAndClosesWhenUnreachable()
+        public void QuietModeUpdatesWithoutAskingAndClosesWhenUnreachable()
         {
-            this.service.Publish("Job08", "1.0", Listed("a", "alpha"));
-            using (App app = new App("Job08", "quiet"))
+            this.service.Publish("Quiet", "1.0", Listed("a", "alpha"));
+            using (App app = new App("Quiet", "quiet"))
             {
                 app.Run();
-                this.service.Publish("Job08", "2.0", Listed("a", "ALPHA", "2"));
+                this.service.Publish("Quiet", "2.0", Listed("a", "ALPHA", "2"));
                 app.Run();
                 Assert.Equal("ALPHA", app.Read("bin/a.txt"));
                 Assert.Equal("2.0", app.InstalledVersion());
                 Assert.True(app.Started());
             }
-            using (App app = new App("Job08", "quiet", url: Closed))
+            using (App app = new App("Quiet", "quiet", url: Closed))
             {
                 app.Run();
                 Assert.False(app.Started());
@@ -158,9 +158,9 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job09_UnreachableServiceAsksAbortRetryIgnore()
+        public void UnreachableServiceAsksAbortRetryIgnore()
         {
-            using (App app = new App("Job09", url: Closed))
+            using (App app = new App("Unreachable", url: Closed))
             {
                 app.Start();
                 Screen.Answer(UnableToConnect, "shift+Tab space");
@@ -175,51 +175,51 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job10_DownloadErrorKeepsTheOldVersionAndLogsTheError()
+        public void DownloadErrorKeepsTheOldVersionAndLogsTheError()
         {
             ListedFile[] second = { Listed("a", "ALPHA", "2"), new ListedFile { Id = "e", Name = "e.txt", Size = 1 } };
-            using (App app = this.Asked("Job10", new[] { Listed("a", "alpha") }, second))
+            using (App app = this.Asked("DownloadError", new[] { Listed("a", "alpha") }, second))
             {
                 Screen.Click("Update");
                 Screen.Answer("Download Error", "shift+Tab space");
                 app.WaitForExit();
                 Assert.Equal("1.0", app.InstalledVersion());
-                Assert.Contains("\tJob10\tError: Unable to download: e.txt", this.service.LastLog());
+                Assert.Contains("\tDownloadError\tError: Unable to download: e.txt", this.service.LastLog());
             }
-            this.service.Publish("Job10", "1.0", Listed("a", "alpha"));
-            using (App app = new App("Job10", "quiet"))
+            this.service.Publish("DownloadError", "1.0", Listed("a", "alpha"));
+            using (App app = new App("DownloadError", "quiet"))
             {
                 app.Run();
-                this.service.Publish("Job10", "2.0", second);
+                this.service.Publish("DownloadError", "2.0", second);
                 app.Run();
                 Assert.Equal("1.0", app.InstalledVersion());
-                Assert.Contains("\tJob10\tError: Unable to download: e.txt", this.service.LastLog());
+                Assert.Contains("\tDownloadError\tError: Unable to download: e.txt", this.service.LastLog());
             }
         }
 
         [Fact]
-        public void Job11_SizeCheckWarnsOfAnIncompleteFileAndFetchesItOnceItIsWhole()
+        public void SizeCheckWarnsOfAnIncompleteFileAndFetchesItOnceItIsWhole()
         {
-            this.service.Publish("Job11", "1.0", new ListedFile { Id = "a", Name = "a.txt", Content = "alph", Size = 5 });
-            using (App app = new App("Job11"))
+            this.service.Publish("SizeCheck", "1.0", new ListedFile { Id = "a", Name = "a.txt", Content = "alph", Size = 5 });
+            using (App app = new App("SizeCheck"))
             {
                 app.Start();
                 Screen.Answer("Incomplete Source File Error", "space");
                 app.WaitForExit();
                 Assert.True(app.Started());
-                this.service.Publish("Job11", "1.0", Listed("a", "alpha"));
+                this.service.Publish("SizeCheck", "1.0", Listed("a", "alpha"));
                 app.Run();
                 Assert.Equal("alpha", app.Read("bin/a.txt"));
             }
         }
 
         [Fact]
-        public void Job12_SelfUpdateReplacesTheUpdaterOnceAndGoesOn()
+        public void SelfUpdateReplacesTheUpdaterOnceAndGoesOn()
         {
             string served = Path.Combine(this.service.Dir, "xDB", "Files", "AutoUpdater.exe");
             DateTime newer = DateTime.Today.AddDays(-1);
-            this.service.Publish("Job12", "1.0", Listed("a", "alpha"));
-            using (App app = new App("Job12"))
+            this.service.Publish("SelfUpdate", "1.0", Listed("a", "alpha"));
+            using (App app = new App("SelfUpdate"))
             {
                 try
                 {
@@ -245,17 +245,17 @@ namespace AutoUpdater.Tests
         }
 
         [Fact]
-        public void Job13_MissingStartupShowsTheErrorPanelWhoseButtonCloses()
+        public void MissingStartupShowsTheErrorPanelWhoseButtonCloses()
         {
-            this.service.Publish("Job13", "1.0", Listed("a", "alpha"));
-            using (App app = new App("Job13", startup: "missing.exe"))
+            this.service.Publish("MissingStartup", "1.0", Listed("a", "alpha"));
+            using (App app = new App("MissingStartup", startup: "missing.exe"))
             {
                 app.Start();
                 Screen.WaitFor("File not found: " + app.PathOf("missing.exe"));
                 Screen.Answer("Auto Updater", "space");
                 app.WaitForExit();
             }
-            using (App app = new App("Job13", startup: string.Empty))
+            using (App app = new App("MissingStartup", startup: string.Empty))
             {
                 app.Run();
             }
