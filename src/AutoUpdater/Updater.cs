@@ -386,9 +386,7 @@ namespace AutoUpdater
             Application.DoEvents();
             this.totalBytes = this.FilesSize();
             this.totalFiles = this.remote.Tables["FI"].Rows.Count;
-            this.webClient = new WebClient();
-            this.webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-            this.webClient.BaseAddress = this.webModule;
+            this.InitWebClient();
             if (this.isAsync)
             {
                 this.webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.webClient_DownloadProgressChanged);
